@@ -872,7 +872,7 @@ namespace TranSyncDesktop
                     strAPIRoot = "https://api.compliance-portal.example/deviceevents";  // Backup in case of failure to read file
                     ToLog(" Defaulting to " + strAPIRoot);
                 }
-                            
+                strReader.Close();
             }
             else  // backup
             {
@@ -967,6 +967,7 @@ namespace TranSyncDesktop
             if (bSyncDoneWaitforClose)
             {
                 Close();
+                return;
             }
             else if (SyncAttempt > 1)
             {
