@@ -42,13 +42,14 @@ namespace TranSyncDesktop.Tests
         [Fact]
         public void SignUpLinkHandsTheSignUpPageToTheShell()
         {
-            // Debian's Mono 6.8 drops the xdg-open it finds for a URL and only runs the URL itself as a
-            // program, looked up from the current folder: a recorder at that path shows what was opened.
+            // The browser stand-in goes where Debian's Mono 6.8 looks for the URL (see stubs/browser.sh).
             string dir = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
             string browser = Path.Combine(dir, Harness.Res("SignUp"));
+            string opened = Path.Combine(Path.GetTempPath(), "opened-urls.txt");
             Directory.CreateDirectory(Path.GetDirectoryName(browser));
-            File.WriteAllText(browser, "#!/bin/sh\necho \"$0\" > " + dir + "/opened\n");
+            File.Copy(Path.Combine(Harness.Stubs, "browser.sh"), browser);
             Process.Start("chmod", "+x " + browser).WaitForExit();
+            File.Delete(opened);
             string cwd = Environment.CurrentDirectory;
             Environment.CurrentDirectory = dir;
             frmTranSyncDesktop frm = Harness.Open();
@@ -57,8 +58,8 @@ namespace TranSyncDesktop.Tests
                 LinkLabel link = Harness.Get<LinkLabel>(frm, "linkLabel1");
                 typeof(LinkLabel).GetMethod("OnLinkClicked", BindingFlags.Instance | BindingFlags.NonPublic)
                     .Invoke(link, new object[] { new LinkLabelLinkClickedEventArgs(link.Links[0]) });
-                Assert.True(Harness.PumpUntil(() => File.Exists(dir + "/opened") && File.ReadAllText(dir + "/opened") != ""));
-                Assert.Equal(browser, File.ReadAllText(dir + "/opened").Trim());
+                Assert.True(Harness.PumpUntil(() => File.Exists(opened) && File.ReadAllText(opened) != ""));
+                Assert.Equal(browser + "\n", File.ReadAllText(opened));
             }
             finally
             {

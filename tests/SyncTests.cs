@@ -90,7 +90,7 @@ namespace TranSyncDesktop.Tests
         }
 
         [Fact]
-        public void UnknownEmailShowsTheServiceReasonAndCancelStops()
+        public void UnknownEmailStopsAtAuthenticationAndCancelStops()
         {
             frmTranSyncDesktop frm = ReadDevice();
             List<string> texts = Harness.Watch(frm);
