@@ -299,7 +299,7 @@ namespace TranSyncDesktop
 			{
 				// DBT_DEVNODES_CHANGED says nothing about which device changed, so any plug or
 				// unplug triggers a fresh port scan.
-				if ((int)m.WParam == DBT_DEVNODES_CHANGED)
+				if ((int)m.WParam == DBT_DEVNODES_CHANGED && !InProcess)
 				{
 					try
 					{
@@ -315,8 +315,8 @@ namespace TranSyncDesktop
 					}
                     finally
 					{
-						// This runs even when DoUpload was skipped, so every device-node change
-						// clears InProcess and resets the retry count.
+						// Only a device-node change that ran DoUpload clears InProcess and resets the
+						// retry count; one dispatched during a sync leaves both alone.
 						InProcess = false;
 						SyncAttempt = 1;
 					}
@@ -810,8 +810,7 @@ namespace TranSyncDesktop
 				string strErr = CPAPSerial.OpenPort(port, 38400);
 				if (strErr == "OK")
 				{
-					// When DoUpload is called from WndProc, its finally clears this again on
-					// return. From the timer path it stays set until UploadToCloud finishes.
+					// WndProc's finally and timer_Tick clear this again on return.
 					InProcess = true;
 
 					arr = new byte[10];  // holding space
@@ -849,6 +848,7 @@ namespace TranSyncDesktop
             // start-up. Later detection relies only on WM_DEVICECHANGE.
             timer.Stop();
             DoUpload();
+            InProcess = false;
         }
 
         private void ReadDestinationURL()

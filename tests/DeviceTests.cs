@@ -26,6 +26,11 @@ namespace TranSyncDesktop.Tests
                     info.PrescriptionMaxPressure, info.PrescriptionEZEX, info.PrescriptionRampTime, info.PrescriptionRampPressure });
                 Assert.Equal(new[] { "2026-11-28 22:20,406,9,20,3", "2026-11-29 23:30,360,10,18,2", "2026-11-30 22:45,437,10,22,1" },
                     Harness.Get<CPAPSerialClass>(frm, "CPAPSerial").strEventData);
+
+                // A plug or unplug after the start-up read scans the ports again.
+                var texts = Harness.Watch(frm);
+                Harness.DeviceChanged(frm);
+                Assert.Contains("Ready for data transmission", texts);
             }
             finally
             {
@@ -45,8 +50,7 @@ namespace TranSyncDesktop.Tests
                 Assert.False(Harness.Get<Button>(frm, "cmdSync").Enabled);
 
                 device = Harness.Start("cpap_device.py", Path.Combine(Harness.Stubs, "device.json"));
-                object[] message = { Message.Create(frm.Handle, 0x219, (IntPtr)0x0007, IntPtr.Zero) };
-                typeof(frmTranSyncDesktop).GetMethod("WndProc", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(frm, message);
+                Harness.DeviceChanged(frm);
                 Assert.Equal("Device read TS2100457", frm.lblDeviceName.Text);
                 Assert.True(Harness.Get<Button>(frm, "cmdSync").Enabled);
             }

@@ -101,6 +101,13 @@ namespace TranSyncDesktop.Tests
             return Get<Label>(frm, "lblWhatsHappening2").Text;
         }
 
+        /// <summary>Hands the window a WM_DEVICECHANGE/DBT_DEVNODES_CHANGED message, as a plug or unplug does.</summary>
+        public static void DeviceChanged(frmTranSyncDesktop frm)
+        {
+            object[] message = { Message.Create(frm.Handle, 0x219, (IntPtr)0x0007, IntPtr.Zero) };
+            typeof(frmTranSyncDesktop).GetMethod("WndProc", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(frm, message);
+        }
+
         /// <summary>Every text the status line takes from now on.</summary>
         public static List<string> Watch(frmTranSyncDesktop frm)
         {

@@ -69,6 +69,16 @@ namespace TranSyncDesktop.Tests
         public void SyncPostsEveryNewEventOnceAndFinishCloses()
         {
             frmTranSyncDesktop frm = ReadDevice();
+            // Device-node changes that arrive while the sync runs leave it to finish.
+            Label status = Harness.Get<Label>(frm, "lblWhatsHappening2");
+            status.TextChanged += (s, e) =>
+            {
+                if (status.Text == "Confirming Internet connectivity...")
+                {
+                    Harness.DeviceChanged(frm);
+                    Harness.DeviceChanged(frm);
+                }
+            };
             Assert.Equal("", Sync(frm, Email));
             Assert.Equal(Harness.Get<CPAPSerialClass>(frm, "CPAPSerial").strEventData, Stored());
             Assert.StartsWith("Your data has been successfully transmitted", Harness.Status(frm));
