@@ -641,10 +641,10 @@ namespace TranSyncDesktop
 
 			try
 			{
-				string file = System.Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData);
+				string folder = System.Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData);
 				// ResXResourceWriter writes a new file holding only this one key, so any other
 				// keys already in C2CResources.resx are dropped on every save.
-				resourceWriter = new ResXResourceWriter(file + RESOURCE_FILE);
+				resourceWriter = new ResXResourceWriter(folder + RESOURCE_FILE);
 				resourceWriter.AddResource(key, val);
 				resourceWriter.Generate();
 			}
@@ -668,12 +668,12 @@ namespace TranSyncDesktop
 
 			try
 			{
-				string file = System.Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData);
+				string folder = System.Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData);
 				// RESOURCE_FILE and LOG_FILE begin with "/" because they are appended directly to
 				// the folder path. URL_POINTER_FILE has no slash, and its caller adds "\".
-				if (File.Exists(file + RESOURCE_FILE))
+				if (File.Exists(folder + RESOURCE_FILE))
 				{
-					resourceReader = new ResXResourceReader(file + RESOURCE_FILE);
+					resourceReader = new ResXResourceReader(folder + RESOURCE_FILE);
 
 					foreach (System.Collections.DictionaryEntry resource in resourceReader)
 					{
@@ -922,8 +922,8 @@ namespace TranSyncDesktop
 
 			try
 			{
-				string file = System.Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData);
-				tw = new StreamWriter(file + LOG_FILE, true);
+				string folder = System.Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData);
+				tw = new StreamWriter(folder + LOG_FILE, true);
 				// Timestamps are UTC, at minute resolution.
 				tw.WriteLine("{0}: {1}", DateTime.UtcNow.ToShortDateString() + " " + DateTime.UtcNow.ToShortTimeString(), message);
 			}
