@@ -488,7 +488,7 @@ namespace TranSyncDesktop
                                 // A null Events array in the response throws here. The catch turns
                                 // that into false, which the caller reports as an authentication
                                 // failure.
-                                List<string> uploadEvents = deviceInfo.Events.ToList();
+                                List<string> uploadedEvents = deviceInfo.Events.ToList();
                                 List<string> newEvents = new List<string>();
 
                                 // Add all 'new' events to post to server
@@ -501,9 +501,9 @@ namespace TranSyncDesktop
                                 {
                                     bool add = true;
 
-                                    foreach (string itemupload in uploadEvents)
+                                    foreach (string uploadedItem in uploadedEvents)
                                     {
-                                        if (itemupload == item)
+                                        if (uploadedItem == item)
                                         {
                                             add = false;
                                         }
