@@ -806,9 +806,9 @@ namespace TranSyncDesktop
 			{
 				UpdateStatus("Connecting...", Properties.Resources.DeviceDetected, isRefresh: true);
                 Application.DoEvents();
-				// Any return other than "OK" counts as failure.
+				// Any return other than CPAPConst.RESPONSE_OK counts as failure.
 				string strErr = CPAPSerial.OpenPort(port, 38400);
-				if (strErr == "OK")
+				if (strErr == CPAPConst.RESPONSE_OK)
 				{
 					// WndProc's finally and timer_Tick clear this again on return.
 					InProcess = true;
@@ -820,7 +820,7 @@ namespace TranSyncDesktop
                     // UploadToCloud sets its own Maximum of 50 before the bar is used again.
                     pbStatus.Maximum = 0;
 
-					if (strErr == "OK")
+					if (strErr == CPAPConst.RESPONSE_OK)
 					{
 						UpdateStatus(Properties.Resources.DeviceRead + " " + CPAPSerial.DeviceSerialNumber, "Ready for data transmission"); // isErr defaults to false
 						cmdSync.Enabled = true; // enable sync button check
