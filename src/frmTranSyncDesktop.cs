@@ -60,7 +60,7 @@ namespace TranSyncDesktop
         string strAPIGet;
         string strAPIPost; 
 
-        private bool InProcess; // Linking source to repeatable internal flag
+        private bool InProcess; // Set while a device read or a sync is running
         public int die; //internal flag, also used by Main
 
         private bool bSyncDoneWaitforClose = false;
